@@ -9,7 +9,7 @@ using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using HarmonyLib;
 
-// ✨ LethalConfig UI Imports
+// LethalConfig UI Imports
 using LethalConfig;
 using LethalConfig.ConfigItems;
 using LethalConfig.ConfigItems.Options;
@@ -17,7 +17,7 @@ using LethalConfig.ConfigItems.Options;
 namespace BelsaTro
 {
     [BepInPlugin(GUID, NAME, VERSION)]
-    [BepInDependency("ainavt.lc.lethalconfig", BepInDependency.DependencyFlags.SoftDependency)] // ✨ Soft dependency for UI
+    [BepInDependency("ainavt.lc.lethalconfig", BepInDependency.DependencyFlags.SoftDependency)] // Soft dependency for UI
     public class BelsaTroPlugin : BaseUnityPlugin
     {
         public const string GUID = "com.yourname.belsatro";
