@@ -259,8 +259,7 @@ namespace BelsaTro
             string dangerFolder = Path.Combine(pluginFolder, "danger_audio");
             if (Directory.Exists(dangerFolder))
             {
-                string[] dFiles = Directory.GetFiles(dangerFolder, "*.wav");
-                foreach (string file in dFiles)
+                foreach (string file in Directory.GetFiles(dangerFolder, "*.wav"))
                 {
                     yield return StartCoroutine(LoadAudioClipFromFile(file, MonsterDangerClips));
                 }
@@ -273,8 +272,7 @@ namespace BelsaTro
             string bodyFolder = Path.Combine(pluginFolder, "body_audio");
             if (Directory.Exists(bodyFolder))
             {
-                string[] bFiles = Directory.GetFiles(bodyFolder, "*.wav");
-                foreach (string file in bFiles)
+                foreach (string file in Directory.GetFiles(bodyFolder, "*.wav"))
                 {
                     yield return StartCoroutine(LoadAudioClipFromFile(file, DeadBodyClips));
                 }
